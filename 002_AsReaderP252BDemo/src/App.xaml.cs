@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace AsReaderP252B_Demo
+{
+    public partial class App : Application
+    {
+    }
+}
