@@ -2,6 +2,7 @@ using AsReaderP252B;
 using AsReaderP252B.Types;
 using System;
 using System.Data;
+using CommandType = AsReaderP252B.Types.CommandType;
 
 namespace AsReaderP23_Demo
 {
@@ -77,6 +78,10 @@ namespace AsReaderP23_Demo
         public delegate void WhenReceivedSetBaudRateResult();
         public delegate void WhenReceivedData(byte[] data);
         public delegate void WhenReceivedPermaLockResult();
+        public delegate void WhenDeviceIsConnected(bool isConnected);
+        public delegate void WhenReceivedTemperature(String temperature);
+        public delegate void WhenReceivedWorkTemperature(String workTemperature, String threshold);
+        public delegate void WhenReceivedSetTemperatureResult();
 
 
         /// <summary>
@@ -153,6 +158,10 @@ namespace AsReaderP23_Demo
         public static WhenReceivedSetBaudRateResult whenReceivedSetBaudRateResult = null;
         public static WhenReceivedData whenReceivedData = null;
         public static WhenReceivedPermaLockResult whenReceivedPermaLockResult = null;
+        public static WhenDeviceIsConnected whenDeviceIsConnected = null;
+        public static WhenReceivedTemperature whenReceivedTemperature = null;
+        public static WhenReceivedWorkTemperature whenReceivedWorkTemperature = null;
+        public static WhenReceivedSetTemperatureResult whenReceivedSetTemperatureResult = null;
 
         /// <summary>
         /// Must run before reader events are expected. Only the final SetDelegates call hands the
@@ -349,6 +358,18 @@ namespace AsReaderP23_Demo
             asReaderDelegate.whenReceivedLinkProfile = (int result) => {
                 whenReceivedLinkProfile?.Invoke(result);
             };
+            asReaderDelegate.whenDeviceIsConnected = (bool result) => {
+                whenDeviceIsConnected?.Invoke(result);
+            };
+            asReaderDelegate.whenReceivedTemperature = (String result) => {
+                whenReceivedTemperature?.Invoke(result);
+            };
+            asReaderDelegate.whenReceivedWorkTemperature = (String result1, String result2) => {
+                whenReceivedWorkTemperature?.Invoke(result1, result2);
+            };
+            asReaderDelegate.whenReceivedSetTemperatureResult = () => {
+                whenReceivedSetTemperatureResult?.Invoke();
+            };
             // This registration comes last so that every forwarding lambda is already in place
             // when the reader can start raising events.
             asreader.SetDelegates(asReaderDelegate);
@@ -364,6 +385,10 @@ namespace AsReaderP23_Demo
             uint e = asreader.Connect(comPort, baudrate);
 
             return e;
+        }
+        public static uint Connect(BluetoothDevice device)
+        {
+            return asreader.Connect(device);
         }
         public static uint Disconnect()
         {
@@ -558,6 +583,10 @@ namespace AsReaderP23_Demo
         {
             return asreader.SetFrequencyAssigned(frequencies);
         }
+        public static uint SetFrequencyAssigned(int[] frequencies)
+        {
+            return asreader.SetFrequencyAssigned(frequencies);
+        }
         public static uint SetBaudRate(int baudRate)
         {
             return asreader.SetBaudRate(baudRate);
@@ -625,6 +654,42 @@ namespace AsReaderP23_Demo
         public static uint SetKillPassword(String killPassword)
         {
             return asreader.SetKillPassword(killPassword);
+        }
+        public static uint Read(DataArea dataArea, int offset, int length, String password)
+        {
+            return asreader.Read(dataArea, offset, length, password);
+        }
+        public static uint Write(DataArea dataArea, int offset, String writeData, String password)
+        {
+            return asreader.Write(dataArea, offset, writeData, password);
+        }
+        public static uint Lock(bool isLockKillPwd, bool isLockAccessPwd, bool isLockEPC, bool isLockTID, bool isLockUser, String password)
+        {
+            return asreader.Lock(isLockKillPwd, isLockAccessPwd, isLockEPC, isLockTID, isLockUser, password);
+        }
+        public static uint UnLock(bool isLockKillPwd, bool isLockAccessPwd, bool isLockEPC, bool isLockTID, bool isLockUser, String password)
+        {
+            return asreader.UnLock(isLockKillPwd, isLockAccessPwd, isLockEPC, isLockTID, isLockUser, password);
+        }
+        public static uint PermaLock(bool isLockKillPwd, bool isLockAccessPwd, bool isLockEPC, bool isLockTID, bool isLockUser, String password)
+        {
+            return asreader.PermaLock(isLockKillPwd, isLockAccessPwd, isLockEPC, isLockTID, isLockUser, password);
+        }
+        public static uint SetAccessPassword(String accessPassword, String password)
+        {
+            return asreader.SetAccessPassword(accessPassword, password);
+        }
+        public static uint SetKillPassword(String killPassword, String password)
+        {
+            return asreader.SetKillPassword(killPassword, password);
+        }
+        public static uint GetTemperature()
+        {
+            return asreader.GetTemperature();
+        }
+        public static uint SetTemperature(int onOff, double threshold, int overrunAction)
+        {
+            return asreader.SetTemperature(onOff, threshold, overrunAction);
         }
 
         /// <summary>

@@ -15,6 +15,7 @@ using AsReaderP252B.Types;
 using System.Windows.Threading;
 using Microsoft.Win32;
 using System.Data;
+using CommandType = AsReaderP252B.Types.CommandType;
 using System.Collections.ObjectModel;
 using System.Text;
 using System.Text.RegularExpressions;

@@ -12,12 +12,6 @@ using System.Xml;
 
 namespace AsReaderP23_Demo
 {
-    public enum UpdateFirmwareType
-    {
-        UpdateFirmware,
-        RFIDUpdateFirmware
-    };
-
     /// <summary>
     /// UpdateFirmware2.xaml 的交互逻辑
     /// </summary>

@@ -1,0 +1,8 @@
+namespace AsReaderP23_Demo
+{
+    public enum UpdateFirmwareType
+    {
+        UpdateFirmware,
+        RFIDUpdateFirmware
+    };
+}
