@@ -1,4 +1,5 @@
 using AsReaderP252B;
+using Types = AsReaderP252B.Types;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -510,7 +511,7 @@ namespace AsReaderP252B_Demo
 
             Device.whenReceivedBaudRateList = new Device.WhenReceivedBaudRateList(ReceivedBaudRateList);
 
-            Device.whenReceivedBarcodeTimeout = new Device.WhenReceivedBarcodeTimeout(ReceivedBarcodeTimeout);
+            Device.whenReceivedBarcodeScanTime = new Device.WhenReceivedBarcodeScanTime(ReceivedBarcodeTimeout);
 
             Device.whenReceivedFrequencyList = new Device.WhenReceivedFrequencyList(ReceivedFrequencyList);
 
@@ -1506,8 +1507,9 @@ namespace AsReaderP252B_Demo
 
         private int[] _receivedFrequencyArr = new int[] { };
 
-        private void ReceivedFrequency(int[] frequencyArr)
+        private void ReceivedFrequency(string frequency)
         {
+            int[] frequencyArr = frequency.Where(c => c != '0').Select(c => c - '1').ToArray();
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
                 //auto 
@@ -1589,7 +1591,7 @@ namespace AsReaderP252B_Demo
                     SetBarcodeTimeout("4");
 
                     Thread.Sleep(100);
-                    Device.GetBarcodeTimeout();
+                    Device.GetBarcodeScanTime();
                 }
             }));
 
@@ -1668,7 +1670,7 @@ namespace AsReaderP252B_Demo
             }));
         }
 
-        private void ReceivedBuzzer(Types.BuzzerStatus data)
+        private void ReceivedBuzzer(int data)
         {
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
@@ -1804,7 +1806,7 @@ namespace AsReaderP252B_Demo
             Device.GetSerialNumber();
             Thread.Sleep(100);
 
-            Device.GetRFIDModuleVersion();
+            Device.GetUhfHfVersion();
         }
 
         private void GetOption()
@@ -1855,7 +1857,7 @@ namespace AsReaderP252B_Demo
             Device.GetFrequency();
 
             Thread.Sleep(100);
-            Device.GetBarcodeTimeout();
+            Device.GetBarcodeScanTime();
         }
         #endregion
 
