@@ -44,7 +44,6 @@ namespace AsReaderP23_Demo
 
         private string SetPowerGainValue;
         private string SetOperationTimeValue;
-        private string SetReportRssiValue;
 
         private string SetFrequencyAutomaticValue;
         private string SetFrequencyAssignedValue;
@@ -1641,6 +1640,9 @@ namespace AsReaderP23_Demo
                     if (data.Length / 4 == lengthValue / 16)
                     {
                         Thread.Sleep(100);
+                        SetMaskOffsetValue = offsetValue;
+                        SetMaskDataValue = data;
+                        SetMaskLengthValue = lengthValue;
                         Device.SetEPCMaskData(offsetValue, data, lengthValue);
                     }
                 }
@@ -1656,7 +1658,7 @@ namespace AsReaderP23_Demo
             Thread.Sleep(50);
 
             BuzzerStatus buzzerStatus;
-            if (!string.IsNullOrEmpty(AsReaderP23_Demo.Properties.Settings.Default.Buzzer) && Enum.TryParse(AsReaderP23_Demo.Properties.Settings.Default.Buzzer, out buzzerStatus)) Device.SetBuzzer(buzzerStatus);
+            if (!string.IsNullOrEmpty(AsReaderP23_Demo.Properties.Settings.Default.Buzzer) && Enum.TryParse(AsReaderP23_Demo.Properties.Settings.Default.Buzzer, out buzzerStatus)) { SetBuzzerValue = ((int)buzzerStatus).ToString(); Device.SetBuzzer(buzzerStatus); }
             Thread.Sleep(50);
 
             if (!string.IsNullOrEmpty(AsReaderP23_Demo.Properties.Settings.Default.IdleTime)) SetIdleTime(AsReaderP23_Demo.Properties.Settings.Default.IdleTime);
@@ -1926,19 +1928,19 @@ namespace AsReaderP23_Demo
 
         private void SetIdleTime(string txtIdle)
         {
-            string name = "Idle Time";
-            if (txtIdle != "" && IsNumeric(txtIdle, 0, 65535, name))
+            this.Dispatcher.Invoke(() =>
             {
-                Device.SetIdleTime(txtIdle);
-                SetIdleTimeValue = txtIdle;
-            }
-            else
-            {
-                this.Dispatcher.Invoke(() =>
+                string name = "Idle Time";
+                if (txtIdle != "" && IsNumeric(txtIdle, 0, 65535, name))
+                {
+                    Device.SetIdleTime(txtIdle);
+                    SetIdleTimeValue = txtIdle;
+                }
+                else
                 {
                     ShowMessage($"Set {name}: Parameter can not be null.");
-                });
-            }
+                }
+            });
         }
 
         private void SetSleepTime(string txtSleepTime)
@@ -2220,7 +2222,7 @@ namespace AsReaderP23_Demo
                 {
                     RssiOnOff value = (RssiOnOff)int.Parse(reportRssi);
                     Device.SetRssiOnOff(value);
-                    SetReportRssiValue = reportRssi;
+                    SetRssiValue = reportRssi;
                 }
                 else
                 {
@@ -3030,7 +3032,7 @@ namespace AsReaderP23_Demo
                         this.Dispatcher.Invoke(() =>
                         {
                             DataGrid dg = exportParameters.DataGridObj;
-                            StreamWriter sw = new StreamWriter(fs, Encoding.Default);
+                            StreamWriter sw = new StreamWriter(fs, exportParameters.Encode);
 
                             //构建列的标题
                             string[] headArr = dg.Columns.Where(t => t.Visibility == Visibility.Visible).Select(t => t.Header.ToString()).ToArray();
@@ -3093,7 +3095,10 @@ namespace AsReaderP23_Demo
             }
             catch (Exception ex)
             {
-                ShowMessage("Export csv file failed." + ex.Message);
+                this.Dispatcher.Invoke(() =>
+                {
+                    ShowMessage("Export csv file failed." + ex.Message);
+                });
             }
         }
 

@@ -224,6 +224,7 @@ namespace AsReaderP23_Demo
                 }
 
                 pbUpdateFirmware.Value = 0;
+                SendPkgCnt = 0;
                 uint rt = 0;
                 if (UpdateType == UpdateFirmwareType.UpdateFirmware)
                 {

@@ -828,9 +828,9 @@ namespace AsReaderP252B_Demo
                             lblReadRssi.Content = cbReadReportRssi.IsChecked == true ? tagData.Rssi.ToString("F1") + " dB" : "";
                             lblReadPhase.Content = cbReadReportRssi.IsChecked == true ? tagData.Phase.ToString("F0") + " °" : "";
 
-                            int memoryLength = readMemory.Length;
-                            if (readMemory != null && memoryLength > 0)
+                            if (readMemory != null && readMemory.Length > 0)
                             {
+                                int memoryLength = readMemory.Length;
                                 string memoryContent = "";
                                 for (int i = 0; i < memoryLength; i++)
                                 {
@@ -1638,7 +1638,7 @@ namespace AsReaderP252B_Demo
                 if (_connectTypes == ConnectTypes.Bluetooth)
                 {
                     rcvBattery = battery;
-                    resetEvent.Reset();
+                    resetEvent.Set();
                 }
             });
 
@@ -3031,7 +3031,7 @@ namespace AsReaderP252B_Demo
         private void btnWriteClear_Click(object sender, RoutedEventArgs e)
         {
             rbWriteEPC.IsChecked = true;
-            cmbWriteOffset.SelectedIndex = 2;
+            txtWriteOffset.Text = "2";
             txtWriteData.Text = "";
             txtWritePwd.Text = "00000000";
             txtWriteReadData.Text = "";
@@ -4003,7 +4003,10 @@ namespace AsReaderP252B_Demo
             }
             catch (Exception ex)
             {
-                ShowMessage("Export csv file failed." + ex.Message);
+                this.Dispatcher.Invoke(new Action(() =>
+                {
+                    ShowMessage("Export csv file failed." + ex.Message);
+                }));
             }
         }
         #endregion

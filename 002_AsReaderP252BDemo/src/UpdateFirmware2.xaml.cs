@@ -531,7 +531,7 @@ namespace AsReaderP252B_Demo
             }
             catch (Exception exc)
             {
-                btnUpdate.IsEnabled = true;
+                this.Dispatcher.Invoke(new Action(() => { btnUpdate.IsEnabled = true; }));
                 Console.WriteLine("DoUpdateFirmware: " + exc.Message);
             }
 
