@@ -557,6 +557,9 @@ namespace AsReaderP23_Demo
 
                         break;
                     case CommandType.CMD_WRITE:
+                    case CommandType.CmdLockTag:
+                    case CommandType.CmdKillTag:
+                    case CommandType.CmdPermalockTag:
 
                         // Tab indices 4 and 5 in the left control are Write and Lock. The
                         // write-type report fills the fields of whichever tab is open.

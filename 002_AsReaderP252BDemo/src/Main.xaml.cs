@@ -1638,7 +1638,7 @@ namespace AsReaderP252B_Demo
                 if (_connectTypes == ConnectTypes.Bluetooth)
                 {
                     rcvBattery = battery;
-                    resetEvent.Set();
+                    resetEvent.Reset();
                 }
             });
 

@@ -1,10 +1,13 @@
 // A stand-in for the reader SDK's AsReader and for the reader it drives (no registry serves the
 // real SDK). Every request returns 0 when the reader takes it and non-zero when it does not; its
-// answer comes afterwards through the AsReaderDelegate fields, on the reader's one answer thread,
-// in the order the requests came. The tags, barcodes and Bluetooth devices in front of it are
-// read from field.txt when it connects.
+// answer comes afterwards through the AsReaderDelegate fields, in the order the requests came. Each
+// answer runs on a pool thread; one whose handler has not returned within HandlerWait no longer
+// holds back the answers after it, as a reader's serial data keeps coming while a handler runs.
+// The tags, barcodes, Bluetooth devices and button presses in front of it are read from field.txt
+// when it connects.
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -16,6 +19,7 @@ namespace AsReaderP252B
     public partial class AsReader
     {
         private const uint Taken = 0, NotConnected = 1, NotValid = 2;
+        private const int HandlerWait = 100;
 
         // The reader's own identity, ranges and lists.
         private const string FirmwareVersion = "1.0.0", HardVersion = "1.0", RegionCountry = "Japan",
@@ -31,7 +35,7 @@ namespace AsReaderP252B
         private AsReaderDelegate d = new AsReaderDelegate();
         private Field field = new Field();
         private bool connected, bluetooth, inventorying;
-        private int round, nextBarcode;
+        private int round, nextBarcode, link;
         private uint password;
 
         // Settings the reader keeps, with their factory values.
@@ -53,8 +57,11 @@ namespace AsReaderP252B
             {
                 foreach (Action answer in answers.GetConsumingEnumerable())
                 {
-                    try { answer(); }
-                    catch (Exception ex) { Log.Error("AsReader answer", ex); }
+                    Task.Run(() =>
+                    {
+                        try { answer(); }
+                        catch (Exception ex) { Log.Error("AsReader answer", ex); }
+                    }).Wait(HandlerWait);
                 }
             });
             thread.IsBackground = true;
@@ -118,6 +125,14 @@ namespace AsReaderP252B
             bluetooth = overBluetooth;
             inventorying = false;
             password = 0;
+            int opened = ++link;
+            foreach (string[] press in field.Presses)
+                Task.Delay(TimeSpan.FromSeconds(double.Parse(press[1], CultureInfo.InvariantCulture))).ContinueWith(_ => answers.Add(() =>
+                {
+                    if (!connected || link != opened) return;
+                    if (press[0] == "trigger") d.whenReceivedTriggerStatus?.Invoke(ButtonActionStatus.TRIGGER_PRESS);
+                    else d.whenReceivedModeStatus?.Invoke(ButtonActionStatus.TRIGGER_PRESS);
+                }));
         }
 
         public uint Disconnect()

@@ -36,6 +36,8 @@ namespace AsReaderP252B
         public List<FieldTag> Tags = new List<FieldTag>();
         public List<string[]> Barcodes = new List<string[]>();
         public List<BluetoothDevice> Devices = new List<BluetoothDevice>();
+        /// <summary>Button presses: "trigger" or "mode", and the seconds after connect.</summary>
+        public List<string[]> Presses = new List<string[]>();
 
         public static Field Load()
         {
@@ -46,6 +48,7 @@ namespace AsReaderP252B
                 if (line == "" || line.StartsWith("#")) continue;
                 string[] parts = line.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
                 if (parts[0] == "barcode") field.Barcodes.Add(new[] { parts[1], parts[2] });
+                else if (parts[0] == "press") field.Presses.Add(new[] { parts[1], parts[2] });
                 else if (parts[0] == "bluetooth") field.Devices.Add(new BluetoothDevice { DeviceID = parts[1], DeviceName = parts[2] });
                 else if (parts[0] == "tag") field.Tags.Add(ParseTag(line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)));
             }

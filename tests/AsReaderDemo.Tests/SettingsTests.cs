@@ -82,9 +82,20 @@ namespace AsReaderDemo.Tests
         {
             int factoryQ = Reader.Ask<int>(h => Device.whenReceivedQValue = h.Invoke, Device.GetQValue);
             Reader.Done(h => Device.whenReceivedSetQValueResult = h.Invoke, () => Device.SetQValue((factoryQ + 1).ToString()));
-            Reader.Done(h => Device.whenReceivedRestoreFactorySettings = h.Invoke, Device.RestoreFactorySettings);
-            Assert.Equal(factoryQ, Reader.Ask<int>(h => Device.whenReceivedQValue = h.Invoke, Device.GetQValue));
+            // As the page's handler does, the restore handler asks for an option and waits for its answer.
+            int restoredQ = -1;
+            Reader.Done(h => Device.whenReceivedRestoreFactorySettings = () =>
+            {
+                restoredQ = Reader.Ask<int>(q => Device.whenReceivedQValue = q.Invoke, Device.GetQValue);
+                h();
+            }, Device.RestoreFactorySettings);
+            Assert.Equal(factoryQ, restoredQ);
         }
+
+        [Fact]
+        public void TriggerPressFromTheFieldArrives() =>
+            Assert.Equal(ButtonActionStatus.TRIGGER_PRESS,
+                Reader.Ask<ButtonActionStatus>(h => Device.whenReceivedTriggerStatus = h.Invoke, () => Device.Connect("COM1", 115200)));
 
         [Fact]
         public void EpcMaskIsSetReadBackAndCleared()
