@@ -1768,7 +1768,7 @@ namespace AsReaderP23_Demo
                 if (AsReaderP23_Demo.Properties.Settings.Default.ReportRssi != "") SetReportRssi(AsReaderP23_Demo.Properties.Settings.Default.ReportRssi);
                 Thread.Sleep(50);
 
-            });
+            }).Wait();
         }
 
         /// <summary>
@@ -2604,6 +2604,7 @@ namespace AsReaderP23_Demo
             else
             {
                 btnWrite.Content = "Write";
+                Device.Stop();
             }
         }
 
@@ -3030,7 +3031,7 @@ namespace AsReaderP23_Demo
 
                     if (sfd.ShowDialog() == true)
                     {
-                        FileStream fs = new FileStream(sfd.FileName, FileMode.Create);
+                        using FileStream fs = new FileStream(sfd.FileName, FileMode.Create);
 
                         this.Dispatcher.Invoke(() =>
                         {

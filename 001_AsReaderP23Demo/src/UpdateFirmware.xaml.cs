@@ -23,6 +23,7 @@ namespace AsReaderP23_Demo
         private bool? SendUpdateSuccess = null;
         private int SendPkgCnt = 0;
         private byte[] fileBuffer = new byte[] { };
+        private Thread _tileXMLGetFilesThread = null;
 
         public UpdateFirmware(UpdateFirmwareType updateFirmwareType)
         {
@@ -179,6 +180,7 @@ namespace AsReaderP23_Demo
 
                     Array.Copy(fileBuffer, i, copyBuffer, 0, buflen);
                     SendUpdateSuccess = null;
+                    resetEvent.Reset();
                     for ( int k = 0; k < 5; k++ )
                     {
                         if ( Device.UpdateFirmware(pkgCnt, copyBuffer) != 0 )
@@ -220,6 +222,7 @@ namespace AsReaderP23_Demo
             {
                 this.Dispatcher.Invoke(() =>
                 {
+                    MessageBox.Show("Update error! " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     btnUpdate.IsEnabled = true;
                 });
                 Console.WriteLine("DoUpdateFirmware: " + ex.Message);
@@ -249,12 +252,14 @@ namespace AsReaderP23_Demo
             if ( btn.Content.ToString() == "Cancel" )
             {
                 btn.Content = "Get Files";
+                _tileXMLGetFilesThread = null;
+                return;
             }
             else
             {
                 btn.Content = "Cancel";
             }
-            var _tileXMLGetFilesThread = new Thread(GetFilesList);
+            _tileXMLGetFilesThread = new Thread(GetFilesList);
             _tileXMLGetFilesThread.Start();
         }
 
@@ -264,7 +269,8 @@ namespace AsReaderP23_Demo
             {
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.Load(sURL + "/" + xmlName);
-                
+                // A load that was cancelled, or replaced by a newer one, leaves the list alone.
+                if ( _tileXMLGetFilesThread != Thread.CurrentThread ) return;
                 xmlDataProvider.Document = xmlDoc;
                 xmlDataProvider.XPath = xPath;
                 MessageBox.Show("Get bin files succeed.", "Tips", MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -273,6 +279,7 @@ namespace AsReaderP23_Demo
             catch ( Exception ex )
             {
                 Console.WriteLine(ex.Message);
+                if ( _tileXMLGetFilesThread != Thread.CurrentThread ) return;
                 MessageBox.Show("Get bin files failed.", "Warning", MessageBoxButton.OK, MessageBoxImage.Exclamation);
             }
             this.Dispatcher.Invoke(() =>
@@ -302,6 +309,7 @@ namespace AsReaderP23_Demo
                 }
 
                 pbUpdateFirmware.Value = 0;
+                SendPkgCnt = 0;
                 pbUpdateFirmware.Maximum = (int)Math.Ceiling(fileBuffer.Length / 2 / 256.0);
                 uint retval = Device.RequestUpdateFirmware();
                 if ( retval != 0 )
@@ -310,8 +318,9 @@ namespace AsReaderP23_Demo
                     btnUpdate.IsEnabled = true;
                 }
             }
-            catch ( Exception )
+            catch ( Exception ex )
             {
+                MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 btnUpdate.IsEnabled = true;
             }
 
@@ -323,7 +332,7 @@ namespace AsReaderP23_Demo
                 return null;
             try
             {
-                WebClient wcDownload = new WebClient();
+                using WebClient wcDownload = new WebClient();
                 return wcDownload.DownloadData(sURL + "/" + fileName.Trim());
                 
             }

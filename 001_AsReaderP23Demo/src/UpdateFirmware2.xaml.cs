@@ -42,6 +42,8 @@ namespace AsReaderP23_Demo
 
         private bool isUpdating = false;
 
+        private Thread getFilesThread = null;
+
         public UpdateFirmware2()
         {
             InitializeComponent();
@@ -102,6 +104,7 @@ namespace AsReaderP23_Demo
                 for (int i = 0; i < dgBinFiles.Items.Count; i++)
                 {
                     FrameworkElement fe = column.GetCellContent(dgBinFiles.Items[i]);
+                    if (fe == null) continue;
                     CheckBox ckFile = (CheckBox)column.CellTemplate.FindName("ckFile", fe);
                     if (ckFile != null)
                     {
@@ -168,8 +171,9 @@ namespace AsReaderP23_Demo
                     for (int i = 0; i < dgBinFiles.Items.Count; i++)
                     {
                         FrameworkElement fe = column.GetCellContent(dgBinFiles.Items[i]);
+                        if (fe == null) continue;
                         CheckBox ckFile = (CheckBox)column.CellTemplate.FindName("ckFile", fe);
-                        if (ckFile.IsChecked == true && ckFile.Tag != null)
+                        if (ckFile != null && ckFile.IsChecked == true && ckFile.Tag != null)
                         {
                             fileName = ((XmlElement)ckFile.Tag).InnerText.Trim();
                             break;
@@ -247,6 +251,7 @@ namespace AsReaderP23_Demo
             catch (Exception ex)
             {
                 Console.WriteLine("btnUpdate_Click: " + ex.Message);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 btnUpdate.IsEnabled = true;
             }
         }
@@ -347,20 +352,22 @@ namespace AsReaderP23_Demo
             ThreadPool.QueueUserWorkItem(obj =>
             {
                 string localPath = null;
+                bool isDownloading = false;
                 try
                 {
                     GC.Collect();
                     localPath = GetLocalBinPath(fileName);
                     HttpWebRequest myHttpWebRequest = (HttpWebRequest)WebRequest.Create(sURL + "/" + fileName);
-                    HttpWebResponse myHttpWebResponse =
+                    using HttpWebResponse myHttpWebResponse =
                         (HttpWebResponse)myHttpWebRequest.GetResponse();
                     this.Dispatcher.Invoke((Action)(() =>
                     {
                         pbDown.Maximum = myHttpWebResponse.ContentLength;
                     }));
 
-                    Stream myStream = new FileStream(localPath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
-                    Stream ns = myHttpWebResponse.GetResponseStream();
+                    using Stream myStream = new FileStream(localPath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
+                    isDownloading = true;
+                    using Stream ns = myHttpWebResponse.GetResponseStream();
                     byte[] nbytes = new byte[1024];
                     long totalDownloadedByte = 0L;
                     int nReadSize = ns.Read(nbytes, 0, nbytes.Length);
@@ -376,6 +383,7 @@ namespace AsReaderP23_Demo
                     myStream.Close();
                     myHttpWebResponse.Dispose();
                     myHttpWebRequest.Abort();
+                    isDownloading = false;
                 }
                 catch (WebException) // 网络异常
                 {
@@ -397,6 +405,8 @@ namespace AsReaderP23_Demo
                     Console.WriteLine("Download: " + ex.Message);
                 }
 
+                // A download that stopped part way leaves no partial file behind.
+                if (isDownloading) File.Delete(localPath);
                 isDownloadAll = false;
             });
         }
@@ -429,13 +439,14 @@ namespace AsReaderP23_Demo
         {
             if (btnGetFiles.Content.ToString() == "Cancel")
             {
+                getFilesThread = null;
                 btnGetFiles.Content = "Get Files";
                 return;
             }
 
             btnGetFiles.Content = "Cancel";
-            Thread thread_1 = new Thread(TGetFilesList);
-            thread_1.Start();
+            getFilesThread = new Thread(TGetFilesList);
+            getFilesThread.Start();
         }
 
         /// <summary>
@@ -478,11 +489,14 @@ namespace AsReaderP23_Demo
             {
                 XmlDocument xmlDocument = new XmlDocument();
                 xmlDocument.Load(sURL + "/" + xmlName);
+                // A load that was cancelled, or replaced by a newer one, leaves the list alone.
+                if (getFilesThread != Thread.CurrentThread) return;
                 //Get file list.
                 xmlDataProvider.Document = xmlDocument;
             }
             catch (WebException) //网络异常
             {
+                if (getFilesThread != Thread.CurrentThread) return;
                 this.Dispatcher.Invoke(new Action(() =>
                 {
                     MessageBox.Show("Failed to get file list due to network exception.", "Warning", MessageBoxButton.OK,
@@ -491,6 +505,7 @@ namespace AsReaderP23_Demo
             }
             catch (Exception ex)
             {
+                if (getFilesThread != Thread.CurrentThread) return;
                 this.Dispatcher.Invoke(new Action(() =>
                 {
                     MessageBox.Show("Get file failed.", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -682,6 +697,7 @@ namespace AsReaderP23_Demo
                     byte[] pakage = new byte[pkgSize];
                     Array.Copy(fileBuffer, sendCounter, pakage, 0, pkgSize);
                     SendUpdateSuccess = null;
+                    resetEvent.Reset();
                     uint ret = 0;
                     for (int i = 0; i < 5; i++)
                     {
@@ -734,7 +750,7 @@ namespace AsReaderP23_Demo
             }
             catch (Exception ex)
             {
-                this.Dispatcher.Invoke(new Action(() => { btnUpdate.IsEnabled = true; }));
+                this.Dispatcher.Invoke(new Action(() => { MessageBox.Show("Update error! " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error); btnUpdate.IsEnabled = true; }));
                 Console.WriteLine("DoUpdateFirmware: " + ex.Message);
             }
 

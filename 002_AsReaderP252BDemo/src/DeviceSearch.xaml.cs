@@ -25,6 +25,7 @@ namespace AsReaderP252B_Demo
         {
             InitializeComponent();
             this.Dispatcher.ShutdownStarted += ShutdownStarted;
+            this.Closed += ShutdownStarted;
             SetDelegateMethod();
             btnSeach_Click(null, null);
         }
@@ -35,6 +36,8 @@ namespace AsReaderP252B_Demo
             {
                 asBluetoothManager.StopSearching();
             }
+            this.Dispatcher.ShutdownStarted -= ShutdownStarted;
+            asBluetoothManager.whenReceivedDeviceList = null;
         }
 
         #region Delegate
@@ -46,7 +49,7 @@ namespace AsReaderP252B_Demo
 
         private void ReceivedDeviceList(List<BluetoothDevice> devices)
         {
-            searchBluetoothDeviceList.Clear();
+            searchBluetoothDeviceList = new List<SearchBluetoothDevice>();
             for (int i = 0; i < devices.Count; i++)
             {
                 searchBluetoothDeviceList.Add(new SearchBluetoothDevice()

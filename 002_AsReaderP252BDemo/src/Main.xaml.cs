@@ -660,6 +660,7 @@ namespace AsReaderP252B_Demo
                 if (_connectTypes == ConnectTypes.Bluetooth)
                 {
                     Thread.Sleep(1000);
+                    resetEvent.Reset();
                     Device.GetBattery();
                     resetEvent.WaitOne(2000);
                     // rcvBattery is filled by ReceivedBattery only while the link type is
@@ -1388,7 +1389,8 @@ namespace AsReaderP252B_Demo
                 if (InventoryTimer != null)
                 {
                     //copy array
-                    var tl = new ObservableCollection<Tag>(TagList);
+                    ObservableCollection<Tag> tl;
+                    lock (TagList) tl = new ObservableCollection<Tag>(TagList);
 
                     InventoryTimer?.Dispose();
                     InventoryTimer = null;
@@ -1638,7 +1640,7 @@ namespace AsReaderP252B_Demo
                 if (_connectTypes == ConnectTypes.Bluetooth)
                 {
                     rcvBattery = battery;
-                    resetEvent.Reset();
+                    resetEvent.Set();
                 }
             });
 
@@ -3025,6 +3027,7 @@ namespace AsReaderP252B_Demo
             else
             {
                 btnWrite.Content = "Write";
+                Device.Stop();
             }
         }
 
@@ -3912,7 +3915,7 @@ namespace AsReaderP252B_Demo
 
                         // The dialog runs on the export worker thread. Writing is moved to the UI
                         // thread because it reads the DataGrid's columns.
-                        FileStream fs = new FileStream(save.FileName, FileMode.Create);
+                        using FileStream fs = new FileStream(save.FileName, FileMode.Create);
                         this.Dispatcher.Invoke(new Action(() =>
                         {
                             // get current datagrid through parameters

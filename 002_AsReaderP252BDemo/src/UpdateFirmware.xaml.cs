@@ -33,6 +33,7 @@ namespace AsReaderP252B_Demo
 
         int SendPkgCnt = 0;
         byte[] fileBuffer = new byte[0];
+        Thread getFilesThread = null;
 
         public UpdateFirmware(UpdateFirmwareType updateFirmwareType)
         {
@@ -208,7 +209,7 @@ namespace AsReaderP252B_Demo
 
                 byte packageNumber = 0x00;
 
-                int offsetHex = 1;
+                int offsetHex = 0;
                 int packageSize = 256;
 
                 int startIndex = 0;
@@ -230,6 +231,7 @@ namespace AsReaderP252B_Demo
                     Array.Copy(fileBuffer, startIndex, tmp, offsetHex, packageSize);
 
                     SendUpdateSuccess = null;
+                    resetEvent.Reset();
                     for (int i = 0; i < 5; i++)
                     {
                         if (Device.UpdateFirmware(packageNumber, tmp) != 0)
@@ -268,6 +270,7 @@ namespace AsReaderP252B_Demo
             {
                 this.Dispatcher.Invoke(new Action(delegate ()
                 {
+                    MessageBox.Show("Update error! " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     btnUpdate.IsEnabled = true;
                 }));
                 Console.WriteLine("DoUpdateFirmware: " + ex.Message);
@@ -293,12 +296,14 @@ namespace AsReaderP252B_Demo
             if (button.Content.ToString() == "Cancel")
             {
                 button.Content = "Get Files";
+                getFilesThread = null;
+                return;
             }
             else
             {
                 button.Content = "Cancel";
             }
-            Thread getFilesThread = new Thread(new ThreadStart(GetFilesList));
+            getFilesThread = new Thread(new ThreadStart(GetFilesList));
             getFilesThread.Start();
         }
 
@@ -308,6 +313,8 @@ namespace AsReaderP252B_Demo
             {
                 XmlDocument doc = new XmlDocument();
                 doc.Load(sURL + "/" + xmlName);
+                // A load that was cancelled, or replaced by a newer one, leaves the list alone.
+                if (getFilesThread != Thread.CurrentThread) return;
                 xmlDataProvider.Document = doc;
                 xmlDataProvider.XPath = xPath;
                 MessageBox.Show("Get bin files succeed.", "Tips", MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -315,6 +322,7 @@ namespace AsReaderP252B_Demo
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                if (getFilesThread != Thread.CurrentThread) return;
                 MessageBox.Show("Get bin files failed.", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
             this.Dispatcher.Invoke(new Action(delegate ()
@@ -344,6 +352,7 @@ namespace AsReaderP252B_Demo
                 }
 
                 pbUpdateFirmware.Value = 0;
+                SendPkgCnt = 0;
                 pbUpdateFirmware.Maximum = (int)Math.Ceiling(fileBuffer.Length / 2 / 256.0);
                 uint ret = Device.RequestUpdateFirmware();
                 if (ret != 0)
@@ -355,6 +364,7 @@ namespace AsReaderP252B_Demo
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 btnUpdate.IsEnabled = true;
             }
         }
@@ -365,7 +375,7 @@ namespace AsReaderP252B_Demo
                 return null;
             try
             {
-                WebClient client = new WebClient();
+                using WebClient client = new WebClient();
                 return client.DownloadData(sURL + "/" + fileName.Trim());
             }
             catch (Exception ex)

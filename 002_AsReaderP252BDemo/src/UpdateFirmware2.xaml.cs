@@ -91,6 +91,11 @@ namespace AsReaderP252B_Demo
         /// </summary>
         bool isUpdating = false;
 
+        /// <summary>
+        /// 正在获取文件列表的线程
+        /// </summary>
+        private Thread getFilesThread = null;
+
         #endregion
 
         #region delegate
@@ -178,6 +183,7 @@ namespace AsReaderP252B_Demo
                 for (int i = 0; i < dgBinFiles.Items.Count; i++)
                 {
                     FrameworkElement fe = dataGridTemplateColumn.GetCellContent(dgBinFiles.Items[i]);
+                    if (fe == null) continue;
                     CheckBox chk = (CheckBox)dataGridTemplateColumn.CellTemplate.FindName("ckFile", fe);
                     if (chk != null)
                     {
@@ -253,8 +259,9 @@ namespace AsReaderP252B_Demo
                     for (int i = 0; i < dgBinFiles.Items.Count; i++)
                     {
                         FrameworkElement fe = dataGridTemplateColumn.GetCellContent(dgBinFiles.Items[i]);
+                        if (fe == null) continue;
                         CheckBox chk = (CheckBox)dataGridTemplateColumn.CellTemplate.FindName("ckFile", fe);
-                        if (chk.IsChecked == true && chk.Tag != null)
+                        if (chk != null && chk.IsChecked == true && chk.Tag != null)
                         {
                             updateFile = ((XmlElement)chk.Tag).InnerText.Trim();
                             break;
@@ -478,6 +485,7 @@ namespace AsReaderP252B_Demo
                         byte[] sendbuffer = new byte[dataLen];
                         Array.Copy(fileBuffer, srcPosition, sendbuffer, 0, dataLen);
                         SendUpdateSuccess = null;
+                        resetEvent.Reset();
                         uint ret = 0;
                         for (int tryCount = 0; tryCount < 5; tryCount++)
                         {
@@ -531,7 +539,7 @@ namespace AsReaderP252B_Demo
             }
             catch (Exception exc)
             {
-                this.Dispatcher.Invoke(new Action(() => { btnUpdate.IsEnabled = true; }));
+                this.Dispatcher.Invoke(new Action(() => { MessageBox.Show("Update error! " + exc.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error); btnUpdate.IsEnabled = true; }));
                 Console.WriteLine("DoUpdateFirmware: " + exc.Message);
             }
 
@@ -612,6 +620,7 @@ namespace AsReaderP252B_Demo
             ThreadPool.QueueUserWorkItem(delegate (object obj)
             {
                 string localPath = null;
+                bool isDownloading = false;
                 try
                 {
                     GC.Collect();
@@ -620,7 +629,7 @@ namespace AsReaderP252B_Demo
 
                     //发出请求
                     HttpWebRequest objWebReq = WebRequest.Create(sURL + "/" + fileName) as HttpWebRequest;
-                    HttpWebResponse objWebRes = objWebReq.GetResponse() as HttpWebResponse;
+                    using HttpWebResponse objWebRes = objWebReq.GetResponse() as HttpWebResponse;
 
                     //获取文件的总容量
                     Dispatcher.Invoke((Action)(() =>
@@ -628,8 +637,9 @@ namespace AsReaderP252B_Demo
                         pbDown.Maximum = objWebRes.ContentLength;
                     }));
 
-                    Stream write = new FileStream(localPath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
-                    Stream objStream = objWebRes.GetResponseStream();
+                    using Stream write = new FileStream(localPath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
+                    isDownloading = true;
+                    using Stream objStream = objWebRes.GetResponseStream();
 
                     // 读取流
                     byte[] buffers = new byte[1024];
@@ -651,6 +661,7 @@ namespace AsReaderP252B_Demo
                     write.Close();
                     objWebRes.Dispose();
                     objWebReq.Abort();
+                    isDownloading = false;
                 }
                 catch (WebException)
                 {
@@ -682,6 +693,8 @@ namespace AsReaderP252B_Demo
                     Console.WriteLine("Download: " + ex.Message);
                 }
 
+                // A download that stopped part way leaves no partial file behind.
+                if (isDownloading) File.Delete(localPath);
                 isDownloadAll = false;
             });
         }
@@ -718,13 +731,14 @@ namespace AsReaderP252B_Demo
         {
             if (btnGetFiles.Content.ToString() == "Cancel")
             {
+                getFilesThread = null;
                 btnGetFiles.Content = "Get Files";
             }
             else
             {
                 btnGetFiles.Content = "Cancel";
-                Thread t = new Thread(new ThreadStart(TGetFilesList));
-                t.Start();
+                getFilesThread = new Thread(new ThreadStart(TGetFilesList));
+                getFilesThread.Start();
             }
         }
 
@@ -866,6 +880,7 @@ namespace AsReaderP252B_Demo
             catch (Exception exc)
             {
                 Console.WriteLine("btnUpdate_Click: " + exc.Message);
+                MessageBox.Show(exc.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 btnUpdate.IsEnabled = true;
             }
         }
@@ -880,10 +895,13 @@ namespace AsReaderP252B_Demo
             {
                 XmlDocument document = new XmlDocument();
                 document.Load(sURL + "/" + xmlName);
+                // A load that was cancelled, or replaced by a newer one, leaves the list alone.
+                if (getFilesThread != Thread.CurrentThread) return;
                 xmlDataProvider.Document = document;
             }
             catch (WebException)
             {
+                if (getFilesThread != Thread.CurrentThread) return;
                 Dispatcher.Invoke((Action)(() =>
                 {
                     MessageBox.Show("Failed to get file list due to network exception.", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -891,6 +909,7 @@ namespace AsReaderP252B_Demo
             }
             catch (Exception ex)
             {
+                if (getFilesThread != Thread.CurrentThread) return;
                 Dispatcher.Invoke((Action)(() =>
                 {
                     MessageBox.Show("Get file failed.", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
