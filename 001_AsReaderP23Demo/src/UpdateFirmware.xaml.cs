@@ -23,7 +23,7 @@ namespace AsReaderP23_Demo
         private bool? SendUpdateSuccess = null;
         private int SendPkgCnt = 0;
         private byte[] fileBuffer = new byte[] { };
-        private Thread _tileXMLGetFilesThread = null;
+        private Thread getFilesThread = null;
 
         public UpdateFirmware(UpdateFirmwareType updateFirmwareType)
         {
@@ -252,15 +252,15 @@ namespace AsReaderP23_Demo
             if ( btn.Content.ToString() == "Cancel" )
             {
                 btn.Content = "Get Files";
-                _tileXMLGetFilesThread = null;
+                getFilesThread = null;
                 return;
             }
             else
             {
                 btn.Content = "Cancel";
             }
-            _tileXMLGetFilesThread = new Thread(GetFilesList);
-            _tileXMLGetFilesThread.Start();
+            getFilesThread = new Thread(GetFilesList);
+            getFilesThread.Start();
         }
 
         private void GetFilesList()
@@ -270,7 +270,7 @@ namespace AsReaderP23_Demo
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.Load(sURL + "/" + xmlName);
                 // A load that was cancelled, or replaced by a newer one, leaves the list alone.
-                if ( _tileXMLGetFilesThread != Thread.CurrentThread ) return;
+                if ( getFilesThread != Thread.CurrentThread ) return;
                 xmlDataProvider.Document = xmlDoc;
                 xmlDataProvider.XPath = xPath;
                 MessageBox.Show("Get bin files succeed.", "Tips", MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -279,7 +279,7 @@ namespace AsReaderP23_Demo
             catch ( Exception ex )
             {
                 Console.WriteLine(ex.Message);
-                if ( _tileXMLGetFilesThread != Thread.CurrentThread ) return;
+                if ( getFilesThread != Thread.CurrentThread ) return;
                 MessageBox.Show("Get bin files failed.", "Warning", MessageBoxButton.OK, MessageBoxImage.Exclamation);
             }
             this.Dispatcher.Invoke(() =>

@@ -459,8 +459,8 @@ namespace AsReaderP23_Demo
             try
             {
                 int processCounts = Environment.ProcessorCount;
-                bool x = ThreadPool.SetMaxThreads(processCounts, processCounts);
-                if (!x)
+                bool flag = ThreadPool.SetMaxThreads(processCounts, processCounts);
+                if (!flag)
                     Console.WriteLine("ProcessorCount: " + Environment.ProcessorCount);
                 DataGridTemplateColumn column = (DataGridTemplateColumn)dgBinFiles.Columns[5];
                 if (column != null)
@@ -608,8 +608,8 @@ namespace AsReaderP23_Demo
                     btnUpdate.IsEnabled = true;
                 else
                 {
-                    Thread thread_1 = new Thread(DoUpdateFirmware);
-                    thread_1.Start();
+                    Thread thread = new Thread(DoUpdateFirmware);
+                    thread.Start();
 
                 }
             }));
@@ -622,8 +622,8 @@ namespace AsReaderP23_Demo
                 Console.WriteLine(string.Format("Receive Start Update Firmware: {0}", resultCode));
                 if (resultCode == 0)
                 {
-                    Thread thread_1 = new Thread(DoUpdateFirmware);
-                    thread_1.Start();
+                    Thread thread = new Thread(DoUpdateFirmware);
+                    thread.Start();
                 }
                 else
                 {

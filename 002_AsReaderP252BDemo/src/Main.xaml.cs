@@ -2478,14 +2478,14 @@ namespace AsReaderP252B_Demo
             this.Dispatcher.Invoke(new Action(() =>
             {
                 string name = "Power Gain";
-                double iPowerGain = 0;
-                if (double.TryParse(powerGainArgs, out iPowerGain))
+                double value = 0;
+                if (double.TryParse(powerGainArgs, out value))
                 {
-                    if (iPowerGain >= 0)
+                    if (value >= 0)
                     {
                         // The text value in dB is sent in tenths as an integer. Example: "25.5"
                         // becomes 255, and any further decimals are truncated.
-                        Device.SetPowerGain((int)(iPowerGain * 10));
+                        Device.SetPowerGain((int)(value * 10));
                         SetPowerGainValue = powerGainArgs;
                     }
                     else
@@ -2929,8 +2929,8 @@ namespace AsReaderP252B_Demo
 
                 //validate
                 if (txtReadOffset.Text == "" || txtReadLength.Text == ""
-                    || !int.TryParse(txtReadOffset.Text.Trim(), out int val1) || !int.TryParse(txtReadLength.Text.Trim(), out int val2)
-                    || val2 == 0)
+                    || !int.TryParse(txtReadOffset.Text.Trim(), out int offset) || !int.TryParse(txtReadLength.Text.Trim(), out int length)
+                    || length == 0)
                 {
                     ShowMessage("Read parameters error.");
                 }
@@ -2945,13 +2945,13 @@ namespace AsReaderP252B_Demo
                     Device.SetOperationTime(txtReadOperationTime.Text);
                     Thread.Sleep(50);
 
-                    Types.DataArea operationArgs = rbReadEPC.IsChecked == true ? Types.DataArea.EPC
+                    Types.DataArea area = rbReadEPC.IsChecked == true ? Types.DataArea.EPC
                         : rbReadTID.IsChecked == true ? Types.DataArea.TID
                         : rbReadUser.IsChecked == true ? Types.DataArea.User
                         : Types.DataArea.Reserved;
 
-                    var readResultTag = Device.Read(operationArgs, val1, val2, txtReadPwd.Text);
-                    if (readResultTag != 0)
+                    var result = Device.Read(area, offset, length, txtReadPwd.Text);
+                    if (result != 0)
                     {
                         ShowMessage("Read error");
                         btnRead.Content = "Read";
@@ -3009,14 +3009,14 @@ namespace AsReaderP252B_Demo
                         Device.SetOperationTime(txtWriteOperationTime.Text);
                         Thread.Sleep(100);
 
-                        Types.DataArea operationArgs = rbWriteEPC.IsChecked == true ? Types.DataArea.EPC
+                        Types.DataArea area = rbWriteEPC.IsChecked == true ? Types.DataArea.EPC
                         : rbWriteTID.IsChecked == true ? Types.DataArea.TID
                         : rbWriteUser.IsChecked == true ? Types.DataArea.User
                         : Types.DataArea.Reserved;
                         Thread.Sleep(50);
 
-                        var writeResultTag = Device.Write(operationArgs, offset, txtWriteData.Text, txtWritePwd.Text);
-                        if (writeResultTag != 0)
+                        var result = Device.Write(area, offset, txtWriteData.Text, txtWritePwd.Text);
+                        if (result != 0)
                         {
                             ShowMessage("Write error");
                             btnWrite.Content = "Write";
