@@ -302,10 +302,10 @@ namespace AsReaderP23_Demo
                 localPath = GetLocalBinPath(fileName);
                 WebRequest req = WebRequest.Create(sURL + "/" + fileName);
                 WebResponse respone = req.GetResponse();
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     pbDown.Maximum = respone.ContentLength;
-                }));
+                });
 
                 Stream ns = respone.GetResponseStream();
                 Stream fs = new FileStream(localPath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
@@ -360,10 +360,10 @@ namespace AsReaderP23_Demo
                     HttpWebRequest myHttpWebRequest = (HttpWebRequest)WebRequest.Create(sURL + "/" + fileName);
                     using HttpWebResponse myHttpWebResponse =
                         (HttpWebResponse)myHttpWebRequest.GetResponse();
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
                         pbDown.Maximum = myHttpWebResponse.ContentLength;
-                    }));
+                    });
 
                     using Stream myStream = new FileStream(localPath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
                     isDownloading = true;
@@ -387,18 +387,18 @@ namespace AsReaderP23_Demo
                 }
                 catch (WebException) // 网络异常
                 {
-                    this.Dispatcher.Invoke((Action)(() => { button.IsEnabled = true; }));
+                    this.Dispatcher.Invoke(() => { button.IsEnabled = true; });
                     MessageBox.Show("Failed to download file due to network exception.", "Warning",
                         MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
                 catch (IOException ex) // 文件在使用
                 {
-                    this.Dispatcher.Invoke((Action)(() => { button.IsEnabled = true; }));
+                    this.Dispatcher.Invoke(() => { button.IsEnabled = true; });
                     Console.WriteLine("Download: " + ex.Message);
                 }
                 catch (Exception ex) // 其他异常
                 {
-                    this.Dispatcher.Invoke((Action)(() => { button.IsEnabled = true; }));
+                    this.Dispatcher.Invoke(() => { button.IsEnabled = true; });
                     MessageBox.Show("Download " + fileName + " failed.", "Warning", MessageBoxButton.OK,
                         MessageBoxImage.Warning);
                     if (localPath != null && File.Exists(localPath)) File.Delete(localPath);
@@ -418,14 +418,14 @@ namespace AsReaderP23_Demo
         /// <param name="value">值</param>
         public void SetProgressBar(ProgressBar pbProgress, Label lblProgress, double value, Button button)
         {
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 pbProgress.Value = value;
                 int v = (int)value;
                 int percent = (int)((v * 100) / pbProgress.Maximum);
                 lblProgress.Content = percent.ToString() + " %";
                 if (percent == 100 && button != null) button.IsEnabled = true;
-            }));
+            });
         }
 
         #endregion

@@ -1676,7 +1676,7 @@ namespace AsReaderP252B_Demo
         {
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
-                cmbBuzzer.SelectedIndex = (int)data;
+                cmbBuzzer.SelectedIndex = data;
             }));
         }
 

@@ -340,7 +340,7 @@ namespace AsReaderP252B_Demo
         {
             Console.WriteLine(string.Format("Receive Update Firmware: {0}", resultCode));
 
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 if (resultCode == 0)
                 {
@@ -352,7 +352,7 @@ namespace AsReaderP252B_Demo
                 else
                     SendUpdateSuccess = false;
                 resetEvent.Set();
-            }));
+            });
         }
 
 
@@ -362,7 +362,7 @@ namespace AsReaderP252B_Demo
         /// <param name="ackApp"></param>
         private void ReceivedRequestUpdateFirmwareResult(string ackApp)
         {
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 Console.WriteLine("Receive Request Update Firmware: " + ackApp);
                 AckApp = ackApp;
@@ -370,7 +370,7 @@ namespace AsReaderP252B_Demo
                     Device.StartUpdateFirmware();
                 else
                     btnUpdate.IsEnabled = true;
-            }));
+            });
 
         }
 
@@ -381,7 +381,7 @@ namespace AsReaderP252B_Demo
         /// <param name="resultCode"></param>
         private void ReceivedRequestUpdateRFIDFirmwareResult(int resultCode)
         {
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 Console.WriteLine("Receive Request Update RFID Firmware result Code: " + resultCode.ToString());
                 if (isUpdating) return;
@@ -392,7 +392,7 @@ namespace AsReaderP252B_Demo
                     Thread t = new Thread(new ThreadStart(DoUpdateFirmware));
                     t.Start();
                 }
-            }));
+            });
         }
 
 
@@ -402,7 +402,7 @@ namespace AsReaderP252B_Demo
         /// <param name="resultCode"></param>
         private void ReceivedStartUpdateFirmwareResult(int resultCode)
         {
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 Console.WriteLine(string.Format("Receive Start Update Firmware: {0}", resultCode));
 
@@ -415,7 +415,7 @@ namespace AsReaderP252B_Demo
                 {
                     btnUpdate.IsEnabled = true;
                 }
-            }));
+            });
         }
 
 
@@ -425,7 +425,7 @@ namespace AsReaderP252B_Demo
         /// <param name="resultCode"></param>
         private void ReceivedUpdateFirmwareCompleted(int resultCode)
         {
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 MessageBox.Show(this.Title + (resultCode == 0 ? " succeed." : " failed."), "Tip", MessageBoxButton.OK, MessageBoxImage.Information);
                 if (resultCode == 0)
@@ -436,7 +436,7 @@ namespace AsReaderP252B_Demo
                     winClose?.Invoke(UpdateType);
                     this.Close();
                 }
-            }));
+            });
         }
 
 
@@ -450,11 +450,11 @@ namespace AsReaderP252B_Demo
                 isUpdating = true;
                 if (fileBuffer.Length == 0)
                 {
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
                         MessageBox.Show("Bin file size error!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                         btnUpdate.IsEnabled = true;
-                    }));
+                    });
                 }
                 else
                 {
@@ -496,11 +496,11 @@ namespace AsReaderP252B_Demo
 
                             if (ret != 0)
                             {
-                                this.Dispatcher.Invoke((Action)(() =>
+                                this.Dispatcher.Invoke(() =>
                                 {
                                     MessageBox.Show("Update error!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                                     btnUpdate.IsEnabled = true;
-                                }));
+                                });
                                 isUpdating = false;
                                 return;
                             }
@@ -511,11 +511,11 @@ namespace AsReaderP252B_Demo
                             }
                             else if (tryCount == 4 && (SendUpdateSuccess.HasValue == false || SendUpdateSuccess.Value == false))
                             {
-                                this.Dispatcher.Invoke((Action)(() =>
+                                this.Dispatcher.Invoke(() =>
                                  {
                                      MessageBox.Show(this.Title + " Failed.", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
                                      btnUpdate.IsEnabled = true;
-                                 }));
+                                 });
                                 isUpdating = false;
                                 return;
                             }
@@ -564,10 +564,10 @@ namespace AsReaderP252B_Demo
                 WebResponse objWebRes = objWebReq.GetResponse();
 
                 // 获取当前文件容量
-                Dispatcher.Invoke((Action)(() =>
+                Dispatcher.Invoke(() =>
                 {
                     pbDown.Maximum = objWebRes.ContentLength;
-                }));
+                });
                 Stream objStream = objWebRes.GetResponseStream();
                 Stream write = new FileStream(localPath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
                 byte[] buffers = new byte[1024];
@@ -632,10 +632,10 @@ namespace AsReaderP252B_Demo
                     using HttpWebResponse objWebRes = objWebReq.GetResponse() as HttpWebResponse;
 
                     //获取文件的总容量
-                    Dispatcher.Invoke((Action)(() =>
+                    Dispatcher.Invoke(() =>
                     {
                         pbDown.Maximum = objWebRes.ContentLength;
-                    }));
+                    });
 
                     using Stream write = new FileStream(localPath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
                     isDownloading = true;
@@ -665,28 +665,28 @@ namespace AsReaderP252B_Demo
                 }
                 catch (WebException)
                 {
-                    Dispatcher.Invoke((Action)(() =>
+                    Dispatcher.Invoke(() =>
                     {
                         button.IsEnabled = true;
-                    }));
+                    });
 
                     MessageBox.Show("Failed to download file due to network exception.", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
                 catch (IOException ex)
                 {
-                    Dispatcher.Invoke((Action)(() =>
+                    Dispatcher.Invoke(() =>
                     {
                         button.IsEnabled = true;
-                    }));
+                    });
 
                     Console.WriteLine("Download: " + ex.Message);
                 }
                 catch (Exception ex)
                 {
-                    Dispatcher.Invoke((Action)(() =>
+                    Dispatcher.Invoke(() =>
                     {
                         button.IsEnabled = true;
-                    }));
+                    });
 
                     MessageBox.Show("Download " + fileName + " failed.", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
                     if (localPath != null && File.Exists(localPath)) File.Delete(localPath);
@@ -708,7 +708,7 @@ namespace AsReaderP252B_Demo
         /// <param name="value"></param>
         public void SetProgressBar(ProgressBar pbProgress, Label lblProgress, double value, Button button)
         {
-            Dispatcher.Invoke((Action)(() =>
+            Dispatcher.Invoke(() =>
             {
                 pbProgress.Value = value;
 
@@ -718,7 +718,7 @@ namespace AsReaderP252B_Demo
 
                 if (progress == 100 && button != null)
                     button.IsEnabled = true;
-            }));
+            });
 
         }
 
@@ -902,24 +902,24 @@ namespace AsReaderP252B_Demo
             catch (WebException)
             {
                 if (getFilesThread != Thread.CurrentThread) return;
-                Dispatcher.Invoke((Action)(() =>
+                Dispatcher.Invoke(() =>
                 {
                     MessageBox.Show("Failed to get file list due to network exception.", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
-                }));
+                });
             }
             catch (Exception ex)
             {
                 if (getFilesThread != Thread.CurrentThread) return;
-                Dispatcher.Invoke((Action)(() =>
+                Dispatcher.Invoke(() =>
                 {
                     MessageBox.Show("Get file failed.", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
-                }));
+                });
                 Console.WriteLine(ex.Message);
             }
-            Dispatcher.Invoke((Action)(() =>
+            Dispatcher.Invoke(() =>
             {
                 btnGetFiles.Content = "Get Files";
-            }));
+            });
         }
     }
 }
