@@ -382,9 +382,7 @@ namespace AsReaderP23_Demo
         /// </summary>
         public static uint Connect(String comPort, int baudrate)
         {
-            uint e = asreader.Connect(comPort, baudrate);
-
-            return e;
+            return asreader.Connect(comPort, baudrate);
         }
         public static uint Connect(BluetoothDevice device)
         {
@@ -780,7 +778,6 @@ namespace AsReaderP23_Demo
                 // The command is 4 leading bytes (7E 77 5E 5A), then data, then 2 CRC bytes and CR
                 // LF, so it is 8 bytes longer than data.
                 command = new byte[4 + 6 + buffLen + 2 + buffer.Length + 4];
-                int headerLen = pkgBasic.Length;
                 Array.Copy(pkgBasic, 1, data, 0, 4); // 00 01 04 01
                 data[4] = Convert.ToByte(lenHex.Substring(0, 2), 16);
                 data[5] = Convert.ToByte(lenHex.Substring(2, 2), 16);

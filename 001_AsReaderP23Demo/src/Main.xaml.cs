@@ -190,8 +190,7 @@ namespace AsReaderP23_Demo
         private void SetComboxList()
         {
             //符号-波特率
-            DataTable dt = new DataTable();
-            dt = Device.getComboxList(typeof(Baudrate));
+            DataTable dt = Device.getComboxList(typeof(Baudrate));
             cmbBaundrate.ItemsSource = dt.DefaultView;
             cmbBaundrate.DisplayMemberPath = "name";
             cmbBaundrate.SelectedIndex = 2;

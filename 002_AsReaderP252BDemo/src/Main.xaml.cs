@@ -260,8 +260,7 @@ namespace AsReaderP252B_Demo
         #region 下拉列表框数据定义
         private void SetComboxList()
         {
-            DataTable dt = new DataTable();
-            dt = Device.getComboxList(typeof(Types.Baudrate));
+            DataTable dt = Device.getComboxList(typeof(Types.Baudrate));
             cmbBaundrate.ItemsSource = dt.DefaultView;
             cmbBaundrate.DisplayMemberPath = "name";
             cmbBaundrate.SelectedIndex = 2;
@@ -3393,7 +3392,7 @@ namespace AsReaderP252B_Demo
             {
                 if (double.TryParse(txtThreshold.Text, out double threshold))
                 {
-                    Device.SetTemperature(cmbTemperatureOnOff.SelectedIndex, Convert.ToDouble(txtThreshold.Text), cmbOverrunAction.SelectedIndex);
+                    Device.SetTemperature(cmbTemperatureOnOff.SelectedIndex, threshold, cmbOverrunAction.SelectedIndex);
                 }
                 else
                 {

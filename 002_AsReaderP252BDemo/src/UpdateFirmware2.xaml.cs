@@ -174,8 +174,7 @@ namespace AsReaderP252B_Demo
             try
             {
                 CheckBox ck = (CheckBox)sender;
-                bool? ck1 = ck.IsChecked;
-                if (ck1 == false && ck1.HasValue) return;
+                if (ck.IsChecked == false) return;
 
                 DataGridTemplateColumn dataGridTemplateColumn = (DataGridTemplateColumn)dgBinFiles.Columns[0];
                 if (dataGridTemplateColumn == null) return;
@@ -857,7 +856,7 @@ namespace AsReaderP252B_Demo
 
                 pbUpdateFirmware.Value = 0;
                 SendPkgCnt = 0;
-                uint ret = default(uint);
+                uint ret = 0;
 
                 if (UpdateType == UpdateFirmwareType.UpdateFirmware)
                 {
