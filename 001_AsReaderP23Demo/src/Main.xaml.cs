@@ -2483,12 +2483,12 @@ namespace AsReaderP23_Demo
             bool isChecked = ((CheckBox)sender).IsChecked == true;
             if (isChecked)
             {
-                SetRssiValue = 1.ToString();
+                SetRssiValue = ((int)RssiOnOff.ON).ToString();
                 Device.SetRssiOnOff(RssiOnOff.ON);
             }
             else
             {
-                SetRssiValue = 0.ToString();
+                SetRssiValue = ((int)RssiOnOff.OFF).ToString();
                 Device.SetRssiOnOff(RssiOnOff.OFF);
             }
         }
@@ -2503,12 +2503,12 @@ namespace AsReaderP23_Demo
             bool isChecked = ((CheckBox)sender).IsChecked == true;
             if (isChecked)
             {
-                SetContinuousModeValue = 1.ToString();
+                SetContinuousModeValue = ((int)InventoryMode.CONTINUOUS).ToString();
                 Device.SetInventoryMode(InventoryMode.CONTINUOUS);
             }
             else
             {
-                SetContinuousModeValue = 0.ToString();
+                SetContinuousModeValue = ((int)InventoryMode.ONESHOT).ToString();
                 Device.SetInventoryMode(InventoryMode.ONESHOT);
             }
         }

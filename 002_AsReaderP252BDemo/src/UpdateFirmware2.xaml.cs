@@ -297,22 +297,22 @@ namespace AsReaderP252B_Demo
                 Match match = Regex.Match(received, "~R<0000(?<ACK>(\\d*)?)\\r\\n", RegexOptions.Singleline);
                 ReceivedRequestUpdateFirmwareResult(match.Groups["ACK"].Value);
             }
-            else if (buffer[1] == 87)
+            else if (buffer[1] == 0x57)
             {
                 switch (buffer[2])
                 {
-                    case 61:
+                    case 0x3d:
                         ReceivedStartUpdateFirmwareResult(GetResultCode(buffer));
                         break;
-                    case 62:
-                    case 94:
+                    case 0x3e:
+                    case 0x5e:
                         ReceivedUpdateFirmwareResult(GetResultCode(buffer));
                         break;
-                    case 63:
-                    case 124:
+                    case 0x3f:
+                    case 0x7c:
                         ReceivedUpdateFirmwareCompleted(GetResultCode(buffer));
                         break;
-                    case 123:
+                    case 0x7b:
                         ReceivedRequestUpdateRFIDFirmwareResult(GetResultCode(buffer));
                         break;
                 }
